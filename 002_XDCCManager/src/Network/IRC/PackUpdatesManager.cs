@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Threading;
+using XDCCManager.Attributes;
+using XDCCManager.Model;
+using XDCCManager.Model.Actions;
+using XDCCManager.Model.Packs;
+
+namespace XDCCManager.Network.IRC {
+    /// <summary>
+    /// Loads the bot's offered-file list into packList over the chat connection and removes queued
+    /// pack actions when the connection closes. The reply to the list command is read by a small
+    /// state machine.
+    /// </summary>
+    public sealed class PackUpdatesManager {
+
+        /// <summary>
+        /// Idle moves to CommandSent once XDL is sent, then to Started on the start line and to
+        /// Reading on the first pack line. Ended follows on the end line, and Idle returns on the
+        /// next line that is not an end line.
+        /// </summary>
+        private enum LoadingState : byte {
+            Idle,
+            CommandSent,
+            Started,
+            Reading,
+            Ended
+        }
+
+        private ObservableCollection<ActionGroup> actionQueue;
+
+        private SortedObservableCollection<Pack> packList;
+
+        private Queue<Tuple<ActionGroup, IPackAction>> queuedActions;
+
+        private LoadingState state;
+
+        /// <summary>
+        /// True only for UpdatePackList requests, in which case existing entries are overwritten
+        /// instead of appended.
+        /// </summary>
+        private bool update;
+
+        public PackUpdatesManager(ObservableCollection<ActionGroup> actionQueue, SortedObservableCollection<Pack> packList) {
+            this.actionQueue = actionQueue;
+            this.packList = packList;
+
+            state = LoadingState.Idle;
+
+            actionQueue.CollectionChanged += actionQueue_CollectionChanged;
+            queuedActions = new Queue<Tuple<ActionGroup, IPackAction>>();
+            // A new connection clears and reloads the list; a closed one drops pending pack
+            // actions and then the list.
+            ChatConnection.Instance.ConnectionReady += () => {
+                ClearPackList();
+                LoadPackList();
+            };
+            ChatConnection.Instance.ConnectionClosed += () => {
+                ClearUpdates();
+                ClearPackList();
+            };
+
+            ChatConnection.Instance.MessageReceived += Chat_MessageReceived;
+
+            state = LoadingState.Idle;
+
+            // Same as LoadPackList, but sets update so that pack lines overwrite existing entries.
+            UpdatePackListHandler = () => {
+                // Ignored while a listing is in progress, so two requests never read the same
+                // reply.
+                if (state != LoadingState.Idle)
+                    return;
+
+                update = true;
+
+                ChatConnection.Instance.SendMessage("XDL" + '\n');
+
+                state = LoadingState.CommandSent;
+            };
+
+            // Already connected, so load now instead of waiting for the next ConnectionReady.
+            if (ChatConnection.Instance.Connected) {
+                LoadPackList();
+            }
+        }
+
+        /// <summary>
+        /// Removed groups are unsubscribed so that they stop feeding queuedActions.
+        /// </summary>
+        private void actionQueue_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
+            switch (e.Action) {
+                case NotifyCollectionChangedAction.Add:
+                    foreach(ActionGroup actionGroup in e.NewItems) {
+                        actionGroup.PropertyChanged += ActionGroup_PropertyChanged;
+                    }
+                    break;
+
+                case NotifyCollectionChangedAction.Remove:
+                    foreach (ActionGroup actionGroup in e.OldItems) {
+                        actionGroup.PropertyChanged -= ActionGroup_PropertyChanged;
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Records the group and its new first action whenever that first action becomes a pack
+        /// action.
+        /// </summary>
+        private void ActionGroup_PropertyChanged(object sender, PropertyChangedEventArgs e) {
+            if (e.PropertyName == "FirstAction" && (sender as ActionGroup).FirstAction is IPackAction) {
+                lock(queuedActions = this.queuedActions) {
+                    queuedActions.Enqueue(new Tuple<ActionGroup, IPackAction>(sender as ActionGroup, (sender as ActionGroup).FirstAction as IPackAction));
+                }
+            }
+        }
+
+        internal void LoadPackList() {
+            if (state != LoadingState.Idle)
+                return;
+
+            update = false;
+
+            ChatConnection.Instance.SendMessage("XDL" + '\n');
+
+            state = LoadingState.CommandSent;
+        }
+
+        private void Chat_MessageReceived(object sender, LineEventArgs e) {
+            // Formatting codes are stripped first, so bold or colored replies still match the
+            // patterns.
+            string ctcpLine = IRCEngine.MessageConverter.RemoveFormatChars(e.Line);
+
+            switch (state) {
+                case LoadingState.CommandSent:
+                    if (ChatMessages.ResponseOfferedFilesStart.IsMatch(ctcpLine))
+                        state = LoadingState.Started;
+                    break;
+
+                case LoadingState.Started:
+                case LoadingState.Reading:
+                    Match match;
+                    if ((match = ChatMessages.ResponseOfferedFilesPack.Match(ctcpLine)).Success) {
+                        // The first pack line moves Started to Reading, and only Reading accepts
+                        // the end line.
+                        state = LoadingState.Reading;
+
+                        bool add = true;
+                        // In update mode, a number below the current count is used as an index
+                        // into packList and updated in place. For example, with 5 packs, number 3
+                        // updates packList[3] while number 5 appends a new pack.
+                        if (update && packList.Count > int.Parse(match.Groups["number"].Value)) {
+                            add = false;
+                            // Changes to packList are posted to the application dispatcher rather
+                            // than applied on the thread that handles the line.
+                            Application.Current.Dispatcher.BeginInvoke((Action)(() => {
+                                Pack pack = packList[int.Parse(match.Groups["number"].Value)];
+                                pack.Description = match.Groups["name"].Value;
+                                pack.Gets = int.Parse(match.Groups["gets"].Value);
+                                pack.Size = parseSize(match.Groups["size"].Value);
+                            }));
+                        }
+
+                        if (add) {
+                            Pack pack = new Pack {
+                                Number = int.Parse(match.Groups["number"].Value),
+                                Description = match.Groups["name"].Value,
+                                Gets = int.Parse(match.Groups["gets"].Value),
+                                Size = parseSize(match.Groups["size"].Value)
+                            };
+
+                            Application.Current.Dispatcher.BeginInvoke((Action)(() => {
+                                packList.Add(pack);
+                            }));
+                        }
+
+                    }
+                    else if (state == LoadingState.Reading && ChatMessages.ResponseOfferedFilesEnd.IsMatch(ctcpLine)) {
+                        state = LoadingState.Ended;
+                    }
+                    break;
+
+                case LoadingState.Ended:
+                    // Stays Ended through repeated end lines; the first other line returns to Idle
+                    // and is itself not parsed.
+                    if (!ChatMessages.ResponseOfferedFilesEnd.IsMatch(ctcpLine)) {
+                        state = LoadingState.Idle;
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Converts a size with an optional K, M or G suffix to an int using powers of 1024. For
+        /// example, "1.5M" becomes 1.5 × 1048576 = 1572864. An empty string gives 0.
+        /// </summary>
+        private int parseSize(string sizeValue) {
+            if (sizeValue.Length == 0)
+                return 0;
+
+            int factor = 1;
+            switch (sizeValue[sizeValue.Length - 1]) {
+                // Each case falls through, so G shifts three times (2^30), M twice (2^20) and K
+                // once (2^10).
+                case 'G':
+                    factor <<= 10;
+                    goto case 'M';
+                case 'M':
+                    factor <<= 10;
+                    goto case 'K';
+                case 'K':
+                    factor <<= 10;
+                    break;
+            }
+
+            // The suffix is removed only when it was recognized; any other trailing letter stays
+            // and makes double.Parse throw FormatException.
+            if (factor != 1) {
+                sizeValue = sizeValue.Substring(0, sizeValue.Length - 1);
+            }
+
+            double value = double.Parse(sizeValue, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
+            value *= factor;
+            // Math.Round rounds halves to even, so 2.5 becomes 2.
+            return (int)Math.Round(value);
+        }
+
+        /// <summary>
+        /// Removes only IPackAction entries and leaves other actions in place; ToArray snapshots
+        /// keep removal from disturbing the enumeration.
+        /// </summary>
+        internal void ClearUpdates() {
+            Application.Current.Dispatcher.BeginInvoke((Action)(() => {
+                foreach (ActionGroup actions in actionQueue.ToArray()) {
+                    foreach (IPackAction action in actions.Actions.ToArray().OfType<IPackAction>()) {
+                        actions.Actions.Remove(action);
+                    }
+                }
+            }));
+        }
+
+        internal void ClearPackList() {
+            Application.Current.Dispatcher.BeginInvoke((Action)(() => {
+                packList.Clear();
+            }));
+        }
+
+        /// <summary>
+        /// Set by the constructor, so UpdatePackList uses the most recently constructed manager;
+        /// calling it before any manager exists throws NullReferenceException.
+        /// </summary>
+        private static Action UpdatePackListHandler;
+        public static void UpdatePackList() {
+            UpdatePackListHandler();
+        }
+    }
+}
