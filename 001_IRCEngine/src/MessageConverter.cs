@@ -172,10 +172,11 @@ namespace IRCEngine
 		
 		/// <summary>
 		/// Strips bold, italic, reset, reverse and underline codes, and colour codes with an
-		/// optional foreground and background. "\x0304,07hi" gives "hi".
+		/// optional foreground and background. "\x0304,07hi" gives "hi". The two-digit colours 10
+		/// to 15 are tried first, so "\x0312hi" gives "hi" too.
 		/// </summary>
 		private static Regex formatCharMatch = new Regex(
-			@"\x02|\x09|\x0f|\x16|\x1f|\x03(?:(?:0?\d|1[0-5])?(?:,(?:0?\d|1[0-5]))?)",
+			@"\x02|\x09|\x0f|\x16|\x1f|\x03(?:(?:1[0-5]|0?\d)?(?:,(?:1[0-5]|0?\d))?)",
 			RegexOptions.ExplicitCapture | RegexOptions.Compiled
 			);
 	}

@@ -34,9 +34,10 @@ namespace XDCCManager.Attributes {
 
         /// <summary>
         /// Recurses down the Next chain to the type whose Next is null, which starts at
-        /// Actions.Count. On the way back, each level steps the index back over trailing actions of
-        /// the type whose Next it is. With DeleteAction, whose Next is null, the result is always
-        /// Actions.Count.
+        /// Actions.Count. On the way back, each level that follows the inserted action's type steps
+        /// the index back over the trailing actions of its own type, so the action lands after the
+        /// actions of its own type and before those that must follow it. With DeleteAction, whose
+        /// Next is null, the result is always Actions.Count.
         /// </summary>
         private int ComputeInsertIndex(ActionGroup group, Type currentType, Type actionType) {
             int index = 0;
@@ -50,7 +51,7 @@ namespace XDCCManager.Attributes {
             }
 
             if (actionType != null) {
-                while (index > 0 && actionType.IsInstanceOfType(group.Actions[index - 1])) {
+                while (index > 0 && currentType.IsInstanceOfType(group.Actions[index - 1])) {
                     --index;
                 }
             }

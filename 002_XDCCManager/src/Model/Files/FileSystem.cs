@@ -1,14 +1,27 @@
+using System;
+using System.Linq;
 using XDCCManager.Attributes;
-using XDCCManager.Globalization;
 using XDCCManager.Model.Files;
 using IFile = System.IO.File;
 using IDirectory = System.IO.Directory;
 
 namespace XDCCManager.Model.Files {
     /// <summary>
-    /// Declares no members or state.
+    /// Declares no state; lists the files of the local file system.
     /// </summary>
     public class FileSystem {
 
+        /// <summary>
+        /// The files directly in a folder; an empty path or a folder that does not exist gives
+        /// none. Sizes past int.MaxValue read as int.MaxValue.
+        /// </summary>
+        public static File[] GetFiles(string path) {
+            if (string.IsNullOrEmpty(path) || !IDirectory.Exists(path)) return new File[0];
+
+            return IDirectory.GetFiles(path).Select(name => new File() {
+                Name = name,
+                Size = (int)Math.Min(new System.IO.FileInfo(name).Length, int.MaxValue)
+            }).ToArray();
+        }
     }
 }

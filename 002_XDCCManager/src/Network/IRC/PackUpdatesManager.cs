@@ -118,6 +118,65 @@ namespace XDCCManager.Network.IRC {
                 lock(queuedActions = this.queuedActions) {
                     queuedActions.Enqueue(new Tuple<ActionGroup, IPackAction>(sender as ActionGroup, (sender as ActionGroup).FirstAction as IPackAction));
                 }
+                ExecuteQueuedAction();
+            }
+        }
+
+        /// <summary>
+        /// Sends the next queued pack action to the bot as its admin commands, marks it completed
+        /// and takes it out of its group, so that the group's next action is queued in turn. Once
+        /// no pack action is left, the list is reloaded. An action no longer queued is skipped.
+        /// </summary>
+        private void ExecuteQueuedAction() {
+            Tuple<ActionGroup, IPackAction> queued;
+            lock (queuedActions) {
+                if (queuedActions.Count == 0)
+                    return;
+                queued = queuedActions.Dequeue();
+            }
+
+            IPackAction action = queued.Item2;
+            if (action.Status != StatusText.Queued)
+                return;
+
+            action.Status = StatusText.Executing;
+            foreach (string command in GetCommands(action)) {
+                ChatConnection.Instance.SendMessage(command + '\n');
+            }
+            action.Status = StatusText.Completed;
+            action.Progress = 100;
+
+            Application.Current.Dispatcher.BeginInvoke((Action)(() => {
+                queued.Item1.Actions.Remove(action);
+                if (!actionQueue.Any(group => group.Actions.OfType<IPackAction>().Any()))
+                    UpdatePackList();
+            }));
+        }
+
+        /// <summary>
+        /// The bot's admin commands for an action, n being the pack's number at the bot: ADD path,
+        /// CHDESC n description and CHNOTE n note, RENUMBER n position (the place the view shows,
+        /// from 1), REMOVE n.
+        /// </summary>
+        private static IEnumerable<string> GetCommands(IPackAction action) {
+            IPack pack = action.Change;
+            if (action is CreateAction) {
+                yield return "ADD " + pack.Description;
+            }
+            else if (action is EditAction) {
+                yield return "CHDESC " + pack.Number + " " + pack.Description;
+                yield return "CHNOTE " + pack.Number + " " + pack.Note;
+            }
+            else if (action is MoveAction) {
+                int position = 1;
+                for (INavigable before = ((INavigable)pack).Before; before != null; before = before.Before) {
+                    ++position;
+                }
+                yield return "RENUMBER " + pack.Number + " " + position;
+            }
+            else if (action is DeleteAction) {
+                // The deleted pack's own number is its Source's; its IPack.Number is the one before it.
+                yield return "REMOVE " + ((DeletedPack)pack).Source.Number;
             }
         }
 
@@ -152,15 +211,15 @@ namespace XDCCManager.Network.IRC {
                         state = LoadingState.Reading;
 
                         bool add = true;
-                        // In update mode, a number below the current count is used as an index
-                        // into packList and updated in place. For example, with 5 packs, number 3
-                        // updates packList[3] while number 5 appends a new pack.
-                        if (update && packList.Count > int.Parse(match.Groups["number"].Value)) {
+                        // In update mode, a pack the list already holds is updated in place. The
+                        // bot numbers packs from 1, so with 5 packs, number 3 updates packList[2],
+                        // number 5 updates packList[4] and number 6 appends a new pack.
+                        if (update && packList.Count >= int.Parse(match.Groups["number"].Value)) {
                             add = false;
                             // Changes to packList are posted to the application dispatcher rather
                             // than applied on the thread that handles the line.
                             Application.Current.Dispatcher.BeginInvoke((Action)(() => {
-                                Pack pack = packList[int.Parse(match.Groups["number"].Value)];
+                                Pack pack = packList[int.Parse(match.Groups["number"].Value) - 1];
                                 pack.Description = match.Groups["name"].Value;
                                 pack.Gets = int.Parse(match.Groups["gets"].Value);
                                 pack.Size = parseSize(match.Groups["size"].Value);
