@@ -14,9 +14,9 @@ using XDCCManager.Model.Packs;
 
 namespace XDCCManager.Network.IRC {
     /// <summary>
-    /// Loads the bot's offered-file list into packList over the chat connection and removes queued
-    /// pack actions when the connection closes. The reply to the list command is read by a small
-    /// state machine.
+    /// Loads the bot's offered-file list into packList over the chat connection, carries out the
+    /// queued pack actions as admin commands, and removes queued pack actions when the connection
+    /// closes. The reply to the list command is read by a small state machine.
     /// </summary>
     public sealed class PackUpdatesManager {
 
@@ -125,7 +125,7 @@ namespace XDCCManager.Network.IRC {
         /// <summary>
         /// Sends the next queued pack action to the bot as its admin commands, marks it completed
         /// and takes it out of its group, so that the group's next action is queued in turn. Once
-        /// no pack action is left, the list is reloaded. An action no longer queued is skipped.
+        /// no pack action is left, the list is reloaded.
         /// </summary>
         private void ExecuteQueuedAction() {
             Tuple<ActionGroup, IPackAction> queued;
@@ -136,9 +136,6 @@ namespace XDCCManager.Network.IRC {
             }
 
             IPackAction action = queued.Item2;
-            if (action.Status != StatusText.Queued)
-                return;
-
             action.Status = StatusText.Executing;
             foreach (string command in GetCommands(action)) {
                 ChatConnection.Instance.SendMessage(command + '\n');

@@ -447,8 +447,8 @@ namespace XDCCManager.Network.IRC
 			try
 			{
 				// No client certificates and no revocation check; the hostname is the name the
-				// server certificate is matched against.
-				sslStream.BeginAuthenticateAsClient(state.ServerAddress.Hostname, null, SslProtocols.Default, false, NegotiateSslCallback, sslState);
+				// server certificate is matched against. The system picks the protocol version.
+				sslStream.BeginAuthenticateAsClient(state.ServerAddress.Hostname, null, SslProtocols.None, false, NegotiateSslCallback, sslState);
 			}
 			catch (AuthenticationException ex)
 			{
