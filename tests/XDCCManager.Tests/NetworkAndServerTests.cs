@@ -68,6 +68,10 @@ namespace XDCCManager.Tests
             var second = ChatMessages.ResponseOfferedFilesPack.Match("#2  12x [ 20K] second.zip");
             Assert.Equal(new[] { "1", "0", "1.5M", "first file.txt" }, new[] { "number", "gets", "size", "name" }.Select(name => first.Groups[name].Value));
             Assert.Equal(new[] { "2", "12", "20K", "second.zip" }, new[] { "number", "gets", "size", "name" }.Select(name => second.Groups[name].Value));
+
+            Assert.Equal("hello note", ChatMessages.ResponseOfferedFilesNote.Match(" ^- hello note").Groups["note"].Value);
+            Assert.DoesNotMatch(ChatMessages.ResponseOfferedFilesNote, "#2  0x [  3K] beta file.bin");
+            Assert.DoesNotMatch(ChatMessages.ResponseOfferedFilesPack, " ^- hello note");
         }
 
         [Fact]

@@ -65,7 +65,7 @@ namespace XDCCManager.Tests
         }
 
         [Fact]
-        public void ViewFollowsPacksAddedRemovedAndCleared()
+        public void ViewFollowsPacksAddedRemovedClearedAndLoadedAgain()
         {
             var served = new ServedFilesContext();
             var changes = new List<NotifyCollectionChangedEventArgs>();
@@ -83,10 +83,17 @@ namespace XDCCManager.Tests
             served.Packs.Remove(two);
             Assert.Equal(new[] { "one", "THREE" }, Descriptions(served));
 
+            served.ViewPacks.AddFile(new Model.Files.File { Name = "/files/added.bin", Size = 3 });
             changes.Clear();
             served.Packs.Clear();
             Assert.Empty(Descriptions(served));
-            Assert.Equal(2, changes.Count(e => e.Action == NotifyCollectionChangedAction.Remove));
+            Assert.Equal(new[] { NotifyCollectionChangedAction.Remove, NotifyCollectionChangedAction.Remove, NotifyCollectionChangedAction.Reset }, changes.Select(e => e.Action));
+
+            served.Packs.Add(new Pack { Number = 2, Description = "added.bin" });
+            served.Packs.Add(new Pack { Number = 1, Description = "one" });
+            Assert.Equal(new[] { "one", "added.bin" }, Descriptions(served));
+            served.ViewPacks.MovePack(Nodes(served)[1], MoveDirection.Up);
+            Assert.Equal(new[] { "added.bin", "one" }, Descriptions(served));
         }
 
         [Fact]

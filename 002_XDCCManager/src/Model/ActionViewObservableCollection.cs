@@ -100,7 +100,8 @@ namespace XDCCManager.Model
 
         private void source_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only Add and Remove are followed; Replace, Move and Reset leave the view unchanged.
+            // Add and Remove are followed, and Reset, a cleared source, drops what is left of the
+            // chains, such as added files; Replace and Move leave the view unchanged.
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
@@ -108,6 +109,12 @@ namespace XDCCManager.Model
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     Remove((IList)e.OldItems, e.OldStartingIndex);
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    sourceEntryPoint = destinationEntryPoint = newEntryPoint = null;
+                    sourceMapping.Clear();
+                    Count = 0;
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                     break;
             }
         }

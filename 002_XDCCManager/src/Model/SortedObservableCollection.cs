@@ -5,7 +5,8 @@ namespace XDCCManager.Model {
     /// <summary>
     /// An ObservableCollection kept in ascending order: an added item goes after every item that
     /// does not sort after it, and the Add event gives that index. Clear raises one Remove per
-    /// item, last first, because the view over the packs follows only Add and Remove.
+    /// item, last first, so that the view over the packs takes each pack out, and then the Reset
+    /// of ObservableCollection, on which the view drops the rest, such as added files.
     /// </summary>
     public class SortedObservableCollection<T> : ObservableCollection<T> where T : IComparable<T> {
 
@@ -21,6 +22,7 @@ namespace XDCCManager.Model {
             while (this.Count > 0) {
                 this.RemoveAt(this.Count - 1);
             }
+            base.ClearItems();
         }
     }
 }

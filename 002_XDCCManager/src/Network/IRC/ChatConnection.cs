@@ -17,11 +17,17 @@ namespace XDCCManager.Network.IRC
 		// Read buffer size
 		const int BufferSize = 1024;
 
+		// How long the bot may take to offer the chat; it answers nothing to a wrong password
+		const int OfferTimeout = 30000;
+
 		// The bot's offer: DCC CHAT CHAT <IPv4 address as a 32-bit number> <port>
 		private static readonly Regex chatOffer = new Regex(@"^DCC CHAT CHAT (\d+) (\d+)$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
 		// Current chat link, null while none is open
 		TcpClient client;
+
+		// Ends the wait for the bot's offer, null while none is awaited
+		Timer offerTimer;
 
 		// Callbacks of the connection attempt
 		Action onReady;
@@ -58,7 +64,8 @@ namespace XDCCManager.Network.IRC
 
 		/// <summary>
 		/// Asks the bot for the chat and returns at once. onReady runs when the bot has taken the
-		/// password; onError when it refuses it or the link fails before then.
+		/// password; onError when it refuses it, when no offer comes within 30 seconds, or when the
+		/// link fails before then.
 		/// </summary>
 		public void Open(Action onReady, Action<string> onError, Action<ConnectionStateEventArgs> onStateUpdate)
 		{
@@ -71,6 +78,12 @@ namespace XDCCManager.Network.IRC
 			Server server = ServerConnection.Instance.Server;
 			ServerConnection.Instance.MessageReceived += Server_MessageReceived;
 			onStateUpdate(new ConnectionStateEventArgs(ConnectionStateEventArgs.ConnectionState.ChatRequesting));
+			lock (this)
+			{
+				// The timer is its own callback's state, so a callback of an ended wait is known.
+				offerTimer = new Timer(OfferTimedOut);
+				offerTimer.Change(OfferTimeout, Timeout.Infinite);
+			}
 			ServerConnection.Instance.SendMessage(IRCEngine.Message.BuildPrivMsgMessage(server.BotName, "ADMIN " + server.Password + " CHATME"));
 		}
 
@@ -132,6 +145,7 @@ namespace XDCCManager.Network.IRC
 			lock (this)
 			{
 				client = chat;
+				StopOfferTimer();
 			}
 
 			Thread readThread = new Thread(new ThreadStart(delegate()
@@ -194,6 +208,26 @@ namespace XDCCManager.Network.IRC
 			}
 		}
 
+		private void OfferTimedOut(object timer)
+		{
+			lock (this)
+			{
+				if (timer != offerTimer)
+					return;
+			}
+
+			End(null, "The bot offered no admin chat. Check the bot's name and its admin password.");
+		}
+
+		private void StopOfferTimer()
+		{
+			if (offerTimer != null)
+			{
+				offerTimer.Dispose();
+				offerTimer = null;
+			}
+		}
+
 		/// <summary>
 		/// Ends the chat when chat is still the current link. A chat that was ready raises
 		/// ConnectionClosed; otherwise a given error goes to onError.
@@ -209,6 +243,7 @@ namespace XDCCManager.Network.IRC
 				wasReady = Connected;
 				client = null;
 				Connected = false;
+				StopOfferTimer();
 			}
 
 			ServerConnection.Instance.MessageReceived -= Server_MessageReceived;

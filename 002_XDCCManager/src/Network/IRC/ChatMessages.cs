@@ -19,6 +19,11 @@ namespace XDCCManager.Network.IRC {
         public static readonly Regex ResponseOfferedFilesPack = new Regex(@"^#(?<number>\d+)\s+(?<gets>\d+)x\s+\[\s*<?(?<size>[\d.]+[KMG]?)\]\s+(?<name>.*?)\s*$", RegexOptions.Compiled);
 
         /// <summary>
+        /// The note of the pack on the line above, such as " ^- hello note".
+        /// </summary>
+        public static readonly Regex ResponseOfferedFilesNote = new Regex(@"^\s*\^-\s*(?<note>.*?)\s*$", RegexOptions.Compiled);
+
+        /// <summary>
         /// The last line, such as "Total Offered: 1.5 MB  Total Transferred: 0.00 KB".
         /// </summary>
         public static readonly Regex ResponseOfferedFilesEnd = new Regex(@"^Total Offered:", RegexOptions.Compiled);

@@ -42,6 +42,11 @@ namespace XDCCManager.Network.IRC {
         private LoadingState state;
 
         /// <summary>
+        /// The number of the last pack line read, whose pack a following note line belongs to.
+        /// </summary>
+        private int lastNumber;
+
+        /// <summary>
         /// True only for UpdatePackList requests, in which case existing entries are overwritten
         /// instead of appended.
         /// </summary>
@@ -145,8 +150,11 @@ namespace XDCCManager.Network.IRC {
 
             Application.Current.Dispatcher.BeginInvoke((Action)(() => {
                 queued.Item1.Actions.Remove(action);
-                if (!actionQueue.Any(group => group.Actions.OfType<IPackAction>().Any()))
-                    UpdatePackList();
+                // Reloaded as a new chat does, so the view holds the bot's packs in its order.
+                if (!actionQueue.Any(group => group.Actions.OfType<IPackAction>().Any())) {
+                    ClearPackList();
+                    LoadPackList();
+                }
             }));
         }
 
@@ -203,9 +211,10 @@ namespace XDCCManager.Network.IRC {
                 case LoadingState.Reading:
                     Match match;
                     if ((match = ChatMessages.ResponseOfferedFilesPack.Match(ctcpLine)).Success) {
-                        // The first pack line moves Started to Reading, and only Reading accepts
-                        // the end line.
+                        // The first pack line moves Started to Reading; the end line ends both,
+                        // as a bot with no packs sends no pack line.
                         state = LoadingState.Reading;
+                        lastNumber = int.Parse(match.Groups["number"].Value);
 
                         bool add = true;
                         // In update mode, a pack the list already holds is updated in place. The
@@ -237,7 +246,15 @@ namespace XDCCManager.Network.IRC {
                         }
 
                     }
-                    else if (state == LoadingState.Reading && ChatMessages.ResponseOfferedFilesEnd.IsMatch(ctcpLine)) {
+                    else if (state == LoadingState.Reading && (match = ChatMessages.ResponseOfferedFilesNote.Match(ctcpLine)).Success) {
+                        // The pack above was posted first, so it stands at its place in packList.
+                        string note = match.Groups["note"].Value;
+                        int index = lastNumber - 1;
+                        Application.Current.Dispatcher.BeginInvoke((Action)(() => {
+                            packList[index].Note = note;
+                        }));
+                    }
+                    else if (ChatMessages.ResponseOfferedFilesEnd.IsMatch(ctcpLine)) {
                         state = LoadingState.Ended;
                     }
                     break;

@@ -588,7 +588,8 @@ namespace XDCCManager.Network.IRC
 				Thread.Sleep(ServerConnection.FailWaitTime);
 				ConnectNext(regState.State);
 			}
-			catch (NullReferenceException)
+			// A closed SslStream throws ObjectDisposedException where a cleared one throws this.
+			catch (Exception ex) when (ex is NullReferenceException || ex is ObjectDisposedException)
 			{
 				lock (this)
 				{
@@ -625,6 +626,8 @@ namespace XDCCManager.Network.IRC
 					serverStream.Close();
 					this.serverStream = null;
 				}
+				// The chat, or the wait for the bot's offer, ends with the link it was asked on.
+				ChatConnection.Instance.Close();
 				// Clearing both buffers stops half-read lines or unsent text leaking into the next
 				// connection.
 				this.writeBuffer.Length = 0;
@@ -658,7 +661,8 @@ namespace XDCCManager.Network.IRC
 				ConnectNext(state.State);
 				return;
 			}
-			catch (NullReferenceException)
+			// A closed SslStream throws ObjectDisposedException where a cleared one throws this.
+			catch (Exception ex) when (ex is NullReferenceException || ex is ObjectDisposedException)
 			{
 				lock (this)
 				{
