@@ -42,7 +42,16 @@ namespace XDCCManager.Windows
             // Connect takes no server argument, so the target must be set on the shared instance
             // first.
             ServerConnection.Instance.Server = e.Server;
-            ServerConnection.Instance.Connect();
+            try
+            {
+                ServerConnection.Instance.Connect();
+            }
+            catch (InvalidOperationException ex)
+            {
+                // an incomplete server is reported like a failed attempt, so it can be completed
+                MessageBox.Show(ex.Message, "Error");
+                this.HideProgress();
+            }
         }
 
         /// <summary>
