@@ -220,7 +220,7 @@ namespace XDCCManager.Network.IRC {
                         // In update mode, a pack the list already holds is updated in place. The
                         // bot numbers packs from 1, so with 5 packs, number 3 updates packList[2],
                         // number 5 updates packList[4] and number 6 appends a new pack.
-                        if (update && packList.Count >= int.Parse(match.Groups["number"].Value)) {
+                        if (update && packList.Count >= lastNumber) {
                             add = false;
                             // Changes to packList are posted to the application dispatcher rather
                             // than applied on the thread that handles the line.
