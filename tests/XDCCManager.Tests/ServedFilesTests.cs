@@ -82,6 +82,9 @@ namespace XDCCManager.Tests
             three.Description = "THREE";
             served.Packs.Remove(two);
             Assert.Equal(new[] { "one", "THREE" }, Descriptions(served));
+            served.Packs.Add(two);
+            served.Packs.Remove(two);
+            Assert.Equal(new[] { "one", "THREE" }, Descriptions(served));
 
             served.ViewPacks.AddFile(new Model.Files.File { Name = "/files/added.bin", Size = 3 });
             changes.Clear();

@@ -121,8 +121,9 @@ namespace XDCCManager.Model
 
         /// <summary>
         /// For each mapped removed pack, unlinks and clears every node along the Destination links
-        /// from its slot. It then removes the last node on that path, the one in the view, and
-        /// raises one Remove per pack. Unmapped packs are skipped.
+        /// from its slot and drops its mapping, so the pack may be added again. It then removes the
+        /// last node on that path, the one in the view, and raises one Remove per pack. Unmapped
+        /// packs are skipped.
         /// </summary>
         private void Remove(IList items, int start)
         {
@@ -166,6 +167,7 @@ namespace XDCCManager.Model
                     }
 
                     destinationPacks.Add((IPack)placeHolderPack);
+                    sourceMapping.Remove(removedPack);
                 }
             }
 
