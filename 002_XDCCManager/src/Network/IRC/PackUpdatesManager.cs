@@ -60,13 +60,14 @@ namespace XDCCManager.Network.IRC {
 
             actionQueue.CollectionChanged += actionQueue_CollectionChanged;
             queuedActions = new Queue<Tuple<ActionGroup, IPackAction>>();
-            // A new connection clears and reloads the list; a closed one drops pending pack
-            // actions and then the list.
+            // A new connection clears and reloads the list; a closed one ends a listing in
+            // progress and drops pending pack actions and then the list.
             ChatConnection.Instance.ConnectionReady += () => {
                 ClearPackList();
                 LoadPackList();
             };
             ChatConnection.Instance.ConnectionClosed += () => {
+                state = LoadingState.Idle;
                 ClearUpdates();
                 ClearPackList();
             };
@@ -271,7 +272,8 @@ namespace XDCCManager.Network.IRC {
 
         /// <summary>
         /// Converts a size with an optional K, M or G suffix to an int using powers of 1024. For
-        /// example, "1.5M" becomes 1.5 × 1048576 = 1572864. An empty string gives 0.
+        /// example, "1.5M" becomes 1.5 × 1048576 = 1572864. An empty string gives 0, and sizes past
+        /// int.MaxValue read as int.MaxValue.
         /// </summary>
         private int parseSize(string sizeValue) {
             if (sizeValue.Length == 0)
@@ -301,7 +303,7 @@ namespace XDCCManager.Network.IRC {
             double value = double.Parse(sizeValue, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
             value *= factor;
             // Math.Round rounds halves to even, so 2.5 becomes 2.
-            return (int)Math.Round(value);
+            return (int)Math.Min(Math.Round(value), int.MaxValue);
         }
 
         /// <summary>

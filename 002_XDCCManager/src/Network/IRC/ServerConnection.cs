@@ -547,9 +547,9 @@ namespace XDCCManager.Network.IRC
 
 			string sUserName = WindowsIdentity.GetCurrent().Name.Split(new char[]{'\\'})[1];
 
-			// Yields so the new threads can set their dispatchers; SendMessage drops messages
-			// while writeDispatcher is still null.
-			Thread.Sleep(0);
+			// Waits until the new threads have set their dispatchers; SendMessage drops messages
+			// while writeDispatcher is still null, and received lines go to readDispatcher.
+			SpinWait.SpinUntil(delegate() { lock (this) { return readDispatcher != null && writeDispatcher != null; } });
 			SendMessage(IRCEngine.Message.BuildNickMessage(Server.Nick));
 			// The user field is the first word of the account name in lower case; 8 is the mode
 			// argument.
@@ -644,8 +644,11 @@ namespace XDCCManager.Network.IRC
 			int read = 0;
 			try
 			{
-				// End read from stream
+				// End read from stream; no bytes means the server closed the connection, which is
+				// reported as a lost connection.
 				read = serverStream.EndRead(result);
+				if (read == 0)
+					throw new EndOfStreamException();
 			}
 			catch (IOException ex)
 			{
