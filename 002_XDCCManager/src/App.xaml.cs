@@ -77,7 +77,7 @@ namespace XDCCManager
 
         private void LoadData()
         {
-            IsolatedStorageFile storage = GetStorage();
+            using IsolatedStorageFile storage = GetStorage();
             StorageFileAttribute sfa = null;
 
             ServerContext ctx = this.FindResource("ServerContextDataSource") as ServerContext;
@@ -113,7 +113,7 @@ namespace XDCCManager
 
         private void SaveData()
         {
-            IsolatedStorageFile storage = GetStorage();
+            using IsolatedStorageFile storage = GetStorage();
             StorageFileAttribute sfa = null;
 
             ServerContext ctx = this.FindResource("ServerContextDataSource") as ServerContext;

@@ -14,7 +14,7 @@ namespace XDCCManager.Attributes {
             // Only IAction types may be chained; GetInterfaces also lists interfaces inherited
             // from base types.
             if (next != null && !next.GetInterfaces().Contains(typeof(IAction))) {
-                throw new ArgumentException("next", "Type must represent a " + typeof(IAction).FullName + ".");
+                throw new ArgumentException("Type must represent a " + typeof(IAction).FullName + ".", "next");
             }
 
             Next = next;
