@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using XDCCManager.Model.Actions;
 using System.Windows.Controls.Primitives;
 using System.Collections.Concurrent;
-using System.Collections.Concurrent;
 
 namespace XDCCManager.Controls
 {

@@ -121,7 +121,7 @@ namespace XDCCManager.Network.IRC {
         /// </summary>
         private void ActionGroup_PropertyChanged(object sender, PropertyChangedEventArgs e) {
             if (e.PropertyName == "FirstAction" && (sender as ActionGroup).FirstAction is IPackAction) {
-                lock(queuedActions = this.queuedActions) {
+                lock (queuedActions) {
                     queuedActions.Enqueue(new Tuple<ActionGroup, IPackAction>(sender as ActionGroup, (sender as ActionGroup).FirstAction as IPackAction));
                 }
                 ExecuteQueuedAction();
