@@ -105,10 +105,10 @@ namespace XDCCManager.Model
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    Add((IList)e.NewItems, e.NewStartingIndex);
+                    Add(e.NewItems, e.NewStartingIndex);
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    Remove((IList)e.OldItems, e.OldStartingIndex);
+                    Remove(e.OldItems, e.OldStartingIndex);
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     sourceEntryPoint = destinationEntryPoint = newEntryPoint = null;
@@ -166,7 +166,7 @@ namespace XDCCManager.Model
                         placeHolderPack = (INavigable)movedPack;
                     }
 
-                    destinationPacks.Add((IPack)placeHolderPack);
+                    destinationPacks.Add(placeHolderPack);
                     sourceMapping.Remove(removedPack);
                 }
             }
@@ -195,8 +195,6 @@ namespace XDCCManager.Model
 
                     destinationPack.Before = null;
                     destinationPack.After = null;
-
-                    IPack sourcePack = destinationPack.Destination;
 
                     destinationPack.Destination = null;
                     destinationPack.Source = null;
@@ -349,7 +347,7 @@ namespace XDCCManager.Model
                 INavigable start = destinationEntryPoint;
                 do
                 {
-                    yield return (IPack)start;
+                    yield return start;
                     start = start.After;
                 }
                 while (start != null);

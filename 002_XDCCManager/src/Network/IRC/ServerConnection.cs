@@ -856,7 +856,6 @@ namespace XDCCManager.Network.IRC
 					// process CTCP
 					case "PRIVMSG":
 						String privateMsg = IRCEngine.MessageConverter.LowLevelDecode(message.Params.TrailingParam);
-						IRCEngine.MessageConverter.CTCPDecode(IRCEngine.MessageConverter.RemoveCTCPMessages(privateMsg));
 
 						// Extract CTCP queries
 						String[] ctcpMessages = IRCEngine.MessageConverter.ExtractCTCPMessages(privateMsg);
