@@ -200,18 +200,18 @@ namespace XDCCManager.Network.IRC {
         private void Chat_MessageReceived(object sender, LineEventArgs e) {
             // Formatting codes are stripped first, so bold or colored replies still match the
             // patterns.
-            string ctcpLine = IRCEngine.MessageConverter.RemoveFormatChars(e.Line);
+            string text = IRCEngine.MessageConverter.RemoveFormatChars(e.Line);
 
             switch (state) {
                 case LoadingState.CommandSent:
-                    if (ChatMessages.ResponseOfferedFilesStart.IsMatch(ctcpLine))
+                    if (ChatMessages.ResponseOfferedFilesStart.IsMatch(text))
                         state = LoadingState.Started;
                     break;
 
                 case LoadingState.Started:
                 case LoadingState.Reading:
                     Match match;
-                    if ((match = ChatMessages.ResponseOfferedFilesPack.Match(ctcpLine)).Success) {
+                    if ((match = ChatMessages.ResponseOfferedFilesPack.Match(text)).Success) {
                         // The first pack line moves Started to Reading; the end line ends both,
                         // as a bot with no packs sends no pack line.
                         state = LoadingState.Reading;
@@ -247,7 +247,7 @@ namespace XDCCManager.Network.IRC {
                         }
 
                     }
-                    else if (state == LoadingState.Reading && (match = ChatMessages.ResponseOfferedFilesNote.Match(ctcpLine)).Success) {
+                    else if (state == LoadingState.Reading && (match = ChatMessages.ResponseOfferedFilesNote.Match(text)).Success) {
                         // The pack above was posted first, so it stands at its place in packList.
                         string note = match.Groups["note"].Value;
                         int index = lastNumber - 1;
@@ -255,7 +255,7 @@ namespace XDCCManager.Network.IRC {
                             packList[index].Note = note;
                         }));
                     }
-                    else if (ChatMessages.ResponseOfferedFilesEnd.IsMatch(ctcpLine)) {
+                    else if (ChatMessages.ResponseOfferedFilesEnd.IsMatch(text)) {
                         state = LoadingState.Ended;
                     }
                     break;
@@ -263,7 +263,7 @@ namespace XDCCManager.Network.IRC {
                 case LoadingState.Ended:
                     // Stays Ended through repeated end lines; the first other line returns to Idle
                     // and is itself not parsed.
-                    if (!ChatMessages.ResponseOfferedFilesEnd.IsMatch(ctcpLine)) {
+                    if (!ChatMessages.ResponseOfferedFilesEnd.IsMatch(text)) {
                         state = LoadingState.Idle;
                     }
                     break;

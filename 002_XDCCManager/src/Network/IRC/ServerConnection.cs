@@ -276,7 +276,7 @@ namespace XDCCManager.Network.IRC
 				state.ServerAddressIndex = 0;
 
 			state.ServerAddress = Server.Addresses[state.ServerAddressIndex];
-			Thread.Sleep(0);
+			Thread.Sleep(ResolutionWaitTime);
 			ResolveAddress(state);
 		}
 
