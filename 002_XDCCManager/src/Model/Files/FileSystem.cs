@@ -1,9 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using XDCCManager.Attributes;
 using XDCCManager.Model.Files;
-using IFile = System.IO.File;
-using IDirectory = System.IO.Directory;
 
 namespace XDCCManager.Model.Files {
     /// <summary>
@@ -16,11 +15,11 @@ namespace XDCCManager.Model.Files {
         /// none. Sizes past int.MaxValue read as int.MaxValue.
         /// </summary>
         public static File[] GetFiles(string path) {
-            if (string.IsNullOrEmpty(path) || !IDirectory.Exists(path)) return new File[0];
+            if (string.IsNullOrEmpty(path) || !Directory.Exists(path)) return new File[0];
 
-            return IDirectory.GetFiles(path).Select(name => new File() {
+            return Directory.GetFiles(path).Select(name => new File() {
                 Name = name,
-                Size = (int)Math.Min(new System.IO.FileInfo(name).Length, int.MaxValue)
+                Size = (int)Math.Min(new FileInfo(name).Length, int.MaxValue)
             }).ToArray();
         }
     }
