@@ -21,18 +21,18 @@ namespace XDCCManager.Controls
 		/// one, so only the current editor acts on this list.
 		/// </summary>
 		public static readonly DependencyProperty EditorProperty =
-			DependencyProperty.Register("Editor", typeof(Popups.PackEditor), typeof(PackList), new UIPropertyMetadata(null,(@do, args) => {
+			DependencyProperty.Register("Editor", typeof(Popups.PackEditor), typeof(PackList), new UIPropertyMetadata(null,(d, args) => {
 				var pe = args.OldValue as Popups.PackEditor;
 				if (pe != null) {
-					pe.Remove -= (@do as PackList).editor_Remove;
-					pe.Cancel -= (@do as PackList).editor_Cancel;
-					pe.Ok     -= (@do as PackList).editor_Ok;
+					pe.Remove -= (d as PackList).editor_Remove;
+					pe.Cancel -= (d as PackList).editor_Cancel;
+					pe.Ok     -= (d as PackList).editor_Ok;
 				}
 				pe = args.NewValue as Popups.PackEditor;
 				if (pe != null) {
-					pe.Remove += (@do as PackList).editor_Remove;
-					pe.Cancel += (@do as PackList).editor_Cancel;
-					pe.Ok     += (@do as PackList).editor_Ok;
+					pe.Remove += (d as PackList).editor_Remove;
+					pe.Cancel += (d as PackList).editor_Cancel;
+					pe.Ok     += (d as PackList).editor_Ok;
 				}
 			}));
 		
